@@ -19,7 +19,7 @@ namespace HighGL {
       }
     }
 
-    public Shader(ShaderType type, String source, ShaderVariable[] uniforms = null) {
+    public Shader(ShaderType type, String source, params ShaderVariable[] uniforms) {
       if (String.IsNullOrWhiteSpace(source)) throw new ArgumentException("source contains no source code.");
 
       _type = type;

@@ -15,7 +15,7 @@ namespace HighGL {
 
     private Dictionary<string, ShaderVariable> _uniforms;
 
-    public ShaderProgram(Shader[] shaders) {
+    public ShaderProgram(params Shader[] shaders) {
       if (shaders == null) throw new ArgumentNullException();
 
       // Check if there is minimal one vertex and one fragment shader.
@@ -96,8 +96,9 @@ namespace HighGL {
 
       GL.UseProgram(0);
 
-      // Free up shader resources.
-      foreach(Shader s in this.Shaders) GL.DetachShader(this.Handle, s.Handle);
+      // Free up shader resources. A shader disposed first, as GLObject.DisposeAll may do, is
+      // already deleted.
+      foreach(Shader s in this.Shaders) if (!s.Disposed) GL.DetachShader(this.Handle, s.Handle);
 
       foreach (Shader s in this.Shaders) s.Dispose();
 

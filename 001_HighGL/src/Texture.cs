@@ -64,7 +64,7 @@ namespace HighGL
                 System.Drawing.Imaging.BitmapData bitmapData = source.LockBits(
                     new Rectangle(0, 0, source.Width, source.Height), 
                     System.Drawing.Imaging.ImageLockMode.ReadOnly, 
-                    source.PixelFormat);
+                    System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
                 GL.TexImage2D(TextureTarget.Texture2D, 0, this._pixelInternalFormat,
                     this._width, this._height, 0, this._pixelFormat, this._pixelType, bitmapData.Scan0);

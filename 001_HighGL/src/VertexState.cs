@@ -14,7 +14,7 @@ namespace HighGL {
       this.Handle = handle;
     }
 
-    public void AddVertexBufferObject(float[] data, int size, int index) {
+    public void AddVertexBufferObject(float[] data, int size, int index = 0) {
       if (Disposed) throw new ObjectDisposedException("Resource was disposed.");
       if (data == null) throw new ArgumentNullException("data must not be null.");
       if (size <= 0 || (data.Length % size) != 0) throw new ArgumentOutOfRangeException("size must be > 0 and a factor of the data length.");
@@ -118,7 +118,9 @@ namespace HighGL {
     public override void Dispose() {
       if (Disposed) return;
 
-      // Reset attribute binding to ensure the attribute removal.
+      // Reset attribute binding to ensure the attribute removal, on no vertex array, so that
+      // another state that is bound keeps its buffers.
+      GL.BindVertexArray(0);
       GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
       GL.BindBuffer(BufferTarget.ElementArrayBuffer, 0);
 

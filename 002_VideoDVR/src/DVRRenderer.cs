@@ -317,7 +317,8 @@ namespace VideoDVR {
 				_program.SetUniform("VolumeExtent", ref volumeSize);
 				_program.SetUniform("SampleDistance", 0.01f);
 				_program.SetUniform("SampleDistanceRef", 0.02f);
-				_program.SetUniform("ProjectionMatrix", ref Matrix4.Identity);
+				Matrix4 projection = Matrix4.Identity;
+				_program.SetUniform("ProjectionMatrix", ref projection);
 				_program.SetUniform("SliceContext", 0.05f);
 			} catch (Exception) {
 				Dispose();

@@ -1,0 +1,20 @@
+#version 330
+// Alpha shader: the distance of the chroma (U, V) (BT.601) between the sample and the same pixel of the
+// previous frame, clamped to [0, 1]. The first frame has no predecessor and gives 0.
+uniform sampler3D Volume;
+uniform vec3 VolumePixelSize;
+
+vec3 yuv(vec3 c)
+{
+    float y = dot(c, vec3(0.299, 0.587, 0.114));
+    return vec3(y, 0.492 * (c.b - y), 0.877 * (c.r - y));
+}
+
+float alpha(vec3 texCoord)
+{
+    vec3 previous = texCoord - vec3(0.0, 0.0, 1.0 / VolumePixelSize.z);
+    if (previous.z < 0.0)
+        return 0.0;
+    vec3 d = yuv(texture(Volume, texCoord).rgb) - yuv(texture(Volume, previous).rgb);
+    return clamp(length(d.yz), 0.0, 1.0);
+}
