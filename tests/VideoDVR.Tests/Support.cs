@@ -89,22 +89,29 @@ namespace VideoDVR.Tests
             }
         }
 
-        /// <summary>
-        /// Repaints the window and reads the view's pixel at a fraction of its width and height,
-        /// from the back buffer, which Mesa keeps after a swap (the front one of a window that no
-        /// window manager has mapped is undefined).
-        /// </summary>
         public static Color Pixel(MainWindow window, double x, double y)
+        {
+            return Pixels(window, x, y, 0, 0)[0];
+        }
+
+        /// <summary>
+        /// Repaints the window and reads the view's pixels in a rectangle (at least one pixel)
+        /// given in fractions of its width and height, from the back buffer, which Mesa keeps
+        /// after a swap (the front one of a window that no window manager has mapped is undefined).
+        /// </summary>
+        public static Color[] Pixels(MainWindow window, double x, double y, double width, double height)
         {
             window.Refresh();
             System.Windows.Forms.Application.DoEvents();
             var viewport = new int[4];
             GL.GetInteger(GetPName.Viewport, viewport);
-            var rgb = new byte[3];
+            int columns = Math.Max(1, (int)(viewport[2] * width)), rows = Math.Max(1, (int)(viewport[3] * height));
+            var rgba = new byte[columns * rows * 4];
             GL.ReadBuffer(ReadBufferMode.Back);
-            GL.ReadPixels((int)(viewport[2] * x), (int)(viewport[3] * y), 1, 1,
-                OpenTK.Graphics.OpenGL.PixelFormat.Rgb, PixelType.UnsignedByte, rgb);
-            return Color.FromArgb(rgb[0], rgb[1], rgb[2]);
+            GL.ReadPixels((int)(viewport[2] * x), (int)(viewport[3] * y), columns, rows,
+                OpenTK.Graphics.OpenGL.PixelFormat.Rgba, PixelType.UnsignedByte, rgba);
+            return Enumerable.Range(0, columns * rows)
+                .Select(i => Color.FromArgb(rgba[4 * i], rgba[4 * i + 1], rgba[4 * i + 2])).ToArray();
         }
 
         public static T Field<T>(object owner, string name)

@@ -29,7 +29,8 @@ void main(void)
     for (int i = 0; i < 1000; i++)
     {
         vec3 tc = pos / VolumeExtent + 0.5;
-        if (any(lessThan(tc, vec3(0.0))) || any(greaterThan(tc, vec3(1.0))))
+        // The first sample lies on the box's face, where rounding can put tc a hair outside.
+        if (any(lessThan(tc, vec3(-0.001))) || any(greaterThan(tc, vec3(1.001))))
             break;
 
         float sampleAlpha = alpha(tc);
