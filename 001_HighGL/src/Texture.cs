@@ -361,14 +361,18 @@ namespace HighGL
             if (texture.Type != TextureType.Texture2D)
                 throw new ArgumentException("Only 2D textures are supported.");
 
-            // Read the texture data back from the GPU.
-            byte[] data = new byte[texture.Width * texture.Height * bpp];
+            // Read the texture data back from the GPU; bpp is in bits per pixel.
+            byte[] data = new byte[texture.Width * texture.Height * bpp / 8];
             GL.BindTexture(TextureTarget.Texture2D, texture.Handle);
             GL.GetTexImage<byte>(TextureTarget.Texture2D, 0, texture.PixelFormat, texture.PixelType, data);
 
-            // Wrap the data into a bitmap.
-            IntPtr scan0 = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            Bitmap bitmap = new Bitmap(texture.Width, texture.Height, texture.Width * bpp / 8, bitmapFormat, scan0);
+            // Copy the data into a bitmap that owns its memory.
+            Bitmap bitmap = new Bitmap(texture.Width, texture.Height, bitmapFormat);
+            System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(
+                new Rectangle(0, 0, texture.Width, texture.Height),
+                System.Drawing.Imaging.ImageLockMode.WriteOnly, bitmapFormat);
+            System.Runtime.InteropServices.Marshal.Copy(data, 0, bitmapData.Scan0, data.Length);
+            bitmap.UnlockBits(bitmapData);
             bitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
             return bitmap;
         }

@@ -73,8 +73,8 @@ namespace VideoDVR
             Half max = _means.Max();
             // Rounds the maximum up to two decimals so the top gridline is a round value: 0.4231
             // becomes 0.43, and with the 150-pixel grid _yScale is then about 348.8 pixels per
-            // unit.
-            float nmax = (float)Math.Ceiling((float)max * 100.0f) / 100;
+            // unit. All-zero values get a top of 0.01, so that the scale stays finite.
+            float nmax = Math.Max((float)Math.Ceiling((float)max * 100.0f) / 100, 0.01f);
             _yScale = _gridHeight / nmax;
             int x = _offset;
             for (int i = 0; i < _means.Length; i++)
@@ -153,7 +153,9 @@ namespace VideoDVR
                 g.DrawLine(axisPen, new Point(_offset, _offset), new Point(_offset, _offset + _gridHeight));
                 g.DrawLine(axisPen, new Point(_offset + _gridWidth, _offset), new Point(_offset + _gridWidth, _offset + _gridHeight));
 
-                g.DrawLines(axisPen, _pointsToDraw);
+                // A line needs two points, so a single frame's value is left out.
+                if (_pointsToDraw.Length > 1)
+                    g.DrawLines(axisPen, _pointsToDraw);
                 
                 // Slice 0 also stands for no selection, so a click in the first column draws no
                 // marker.
@@ -162,6 +164,7 @@ namespace VideoDVR
                     Pen selectPen = new Pen(Color.Red, 1.0f);
                     g.DrawLine(selectPen, new Point(_offset + _selectedSlice * _xStepSize, _offset), new
                            Point(_offset + _selectedSlice * _xStepSize, _offset + _gridHeight));
+                    selectPen.Dispose();
                 }
                 
                 // Ticks are placed by pixel offset, every 4 pixels with step 2 and every 10 with
@@ -186,6 +189,8 @@ namespace VideoDVR
                 StringFormat drawFormat = new StringFormat(StringFormatFlags.DirectionVertical);
                 g.DrawString(YAxisCaption, font, brush, new Point(10, _offset + _gridHeight / 2 - YAxisCaption.Length * 3), drawFormat);
                 g.DrawString(GraphTitle, titleFont, brush, new Point(_offset + _gridWidth / 2 - GraphTitle.Length * 3, _offset / 3));
+                gridPen.Dispose(); axisPen.Dispose(); brush.Dispose(); drawFormat.Dispose();
+                font.Dispose(); smallFont.Dispose(); titleFont.Dispose();
             }
         }
 

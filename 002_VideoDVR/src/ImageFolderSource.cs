@@ -93,11 +93,15 @@ namespace VideoDVR
                     throw new ArgumentOutOfRangeException();
 
                 // Nothing is cached, and the returned Bitmap is never disposed here, so its
-                // lifetime is the caller's to manage.
+                // lifetime is the caller's to manage; a rejected one is disposed here.
                 var bitmap = new Bitmap(_files[index]);
-                if (!(bitmap.Width == ImageWidth)) throw new ApplicationException("Loaded image has an invalid with.");
-                if (!(bitmap.Height == ImageHeight)) throw new ApplicationException("Loaded image has an invalid height.");
-                if (!(bitmap.PixelFormat == ImagePixelFormat)) throw new ApplicationException("Loaded image has an invalid pixel format.");
+                try
+                {
+                    if (!(bitmap.Width == ImageWidth)) throw new ApplicationException("Loaded image has an invalid with.");
+                    if (!(bitmap.Height == ImageHeight)) throw new ApplicationException("Loaded image has an invalid height.");
+                    if (!(bitmap.PixelFormat == ImagePixelFormat)) throw new ApplicationException("Loaded image has an invalid pixel format.");
+                }
+                catch (Exception) { bitmap.Dispose(); throw; }
                 return bitmap;
             }
         }

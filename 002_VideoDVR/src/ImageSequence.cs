@@ -51,9 +51,9 @@ namespace VideoDVR
             _start = start;
             _end = end;
             _skip = skip;
-            // Example: start 0, end 9, skip 1 gives 10 / 2 = 5, one count for each index the
-            // enumerator visits: 1, 3, 5, 7, 9.
-            NumImages = (_end - _start + 1) / (1 + _skip);
+            // Example: start 0, end 9, skip 1 gives 9 / 2 + 1 = 5, one count for each index the
+            // enumerator visits: 0, 2, 4, 6, 8.
+            NumImages = (_end - _start) / (1 + _skip) + 1;
         }
 
         public IEnumerator<Bitmap> GetEnumerator()
@@ -72,6 +72,7 @@ namespace VideoDVR
         class ImageSequenceEnumerator : IEnumerator<Bitmap>
         {
             int _current;
+            readonly int _start;
             readonly int _end;
             readonly int _skip;
             readonly IImageSequenceSource _source;
@@ -82,7 +83,8 @@ namespace VideoDVR
                 int end,
                 int skip = 0)
             {
-                _current = start - 1; // Hack: MoveNext() starts with incrementing _current.
+                _current = start - 1 - skip; // Hack: MoveNext() starts with advancing _current.
+                _start = start;
                 _end = end;
                 _skip = skip;
                 _source = source;
@@ -102,12 +104,11 @@ namespace VideoDVR
 
             public bool MoveNext()
             {
-                // Because _current begins at start - 1, the first call lands on start + skip,
-                // which is start itself only when skip is 0.
+                // Because _current begins 1 + skip before start, the first call lands on start.
                 _current += 1 + _skip;
                 if (_current > _end)
                 {
-                    _current = _end - 1;
+                    _current = _end;
                     return false;
                 }
                 else
@@ -116,7 +117,7 @@ namespace VideoDVR
 
             public void Reset()
             {
-                _current = 0;
+                _current = _start - 1 - _skip;
             }
 
             public void Dispose()

@@ -197,6 +197,12 @@ namespace VideoDVR
 
                 return result;
             }
+            catch (Exception)
+            {
+                // The texture is only handed on once the computation succeeded.
+                GL.DeleteTexture(statTex);
+                throw;
+            }
             finally
             {
                 #region Clean-up

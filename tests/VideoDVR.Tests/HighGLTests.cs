@@ -22,7 +22,12 @@ namespace VideoDVR.Tests
 
                 using (Bitmap back = Texture.ToBitmap(texture, 32, PixelFormat.Format32bppArgb))
                 {
+                    // The bitmap must own its pixels: memory that the collector frees and hands on
+                    // is overwritten here.
                     GC.Collect();
+                    var garbage = new List<byte[]>();
+                    for (int i = 0; i < 200000; i++)
+                        garbage.Add(new byte[128]);
                     for (int i = 0; i < 4; i++)
                         Assert.Equal(colours[i].ToArgb(), back.GetPixel(i % 2, i / 2).ToArgb());
                 }

@@ -50,6 +50,16 @@ namespace VideoDVR.Tests
                 click.Invoke(graph, new object[] { null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
                 Assert.Equal(0, slice);
             }
+
+            // A folder of one frame gives one mean, which is painted too.
+            using (var graph = new GraphWindow(new[] { (Half)0.5f }))
+            using (var bitmap = new Bitmap(graph.Width, graph.Height))
+            using (var g = Graphics.FromImage(bitmap))
+            {
+                var paint = typeof(GraphWindow).GetMethod("panelGraph_Paint",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                paint.Invoke(graph, new object[] { null, new PaintEventArgs(g, new Rectangle(Point.Empty, bitmap.Size)) });
+            }
         }
     }
 }
