@@ -6,7 +6,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.Contracts;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -17,14 +16,14 @@ namespace VideoDVR
     {
         readonly string _path;
         readonly List<string> _files;
-        readonly int _iWidth;
-        readonly int _iHeight;
-        readonly PixelFormat _iFormat;
+        readonly int _imageWidth;
+        readonly int _imageHeight;
+        readonly PixelFormat _imageFormat;
 
         public ImageFolderSource(string path)
         {
             if (!Directory.Exists(path))
-                throw new System.ArgumentException("Directory does not exist.");
+                throw new ArgumentException("Directory does not exist.");
             
             _path = path;
 
@@ -36,9 +35,9 @@ namespace VideoDVR
             foreach (var file in Directory.EnumerateFiles(path, "*.png")) { png.Add(file); }
 
             if (jpg.Count > 0 && png.Count > 0)
-                throw new System.ArgumentException("Directory contains both jpg and png files.");
+                throw new ArgumentException("Directory contains both jpg and png files.");
             if (jpg.Count == 0 && png.Count == 0)
-                throw new System.IO.FileNotFoundException("Directory contains no jpg or png files.");
+                throw new FileNotFoundException("Directory contains no jpg or png files.");
 
             _files = jpg.Count > 0 ? jpg : png;
             // Default string sorting compares character by character, so frame10 sorts before
@@ -48,9 +47,9 @@ namespace VideoDVR
             // away so the file is not held open.
             using (var b = new Bitmap(_files[0]))
             {
-                _iWidth = b.Width;
-                _iHeight = b.Height;
-                _iFormat = b.PixelFormat;
+                _imageWidth = b.Width;
+                _imageHeight = b.Height;
+                _imageFormat = b.PixelFormat;
             }
         }
 
@@ -72,17 +71,17 @@ namespace VideoDVR
 
         public int ImageWidth
         {
-            get { return _iWidth; }
+            get { return _imageWidth; }
         }
 
         public int ImageHeight
         {
-            get { return _iHeight; }
+            get { return _imageHeight; }
         }
 
         public PixelFormat ImagePixelFormat
         {
-            get { return _iFormat; }
+            get { return _imageFormat; }
         }
 
         public Bitmap this[int index]
@@ -97,9 +96,9 @@ namespace VideoDVR
                 var bitmap = new Bitmap(_files[index]);
                 try
                 {
-                    if (!(bitmap.Width == ImageWidth)) throw new ApplicationException("Loaded image has an invalid with.");
-                    if (!(bitmap.Height == ImageHeight)) throw new ApplicationException("Loaded image has an invalid height.");
-                    if (!(bitmap.PixelFormat == ImagePixelFormat)) throw new ApplicationException("Loaded image has an invalid pixel format.");
+                    if (bitmap.Width != ImageWidth) throw new ApplicationException("Loaded image has an invalid with.");
+                    if (bitmap.Height != ImageHeight) throw new ApplicationException("Loaded image has an invalid height.");
+                    if (bitmap.PixelFormat != ImagePixelFormat) throw new ApplicationException("Loaded image has an invalid pixel format.");
                 }
                 catch (Exception) { bitmap.Dispose(); throw; }
                 return bitmap;

@@ -7,9 +7,7 @@
  */
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics.Contracts;
 using System.Drawing;
-using System.Drawing.Imaging;
 
 namespace VideoDVR
 {
