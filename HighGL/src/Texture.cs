@@ -96,8 +96,8 @@ namespace HighGL
             if (resample < 1.0 || resample > 5.0)
                 throw new ArgumentOutOfRangeException("resample must be between 1 and 5.");
             // Resampling
-            width = (int)((double)width / resample);
-            height = (int)((double)height / resample);
+            width = (int)(width / resample);
+            height = (int)(height / resample);
 
 
             #region Initialization

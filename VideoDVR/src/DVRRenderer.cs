@@ -301,14 +301,14 @@ namespace VideoDVR {
 				Shader fragAlpha = new Shader(ShaderType.FragmentShader, _shaderInfo[fragShaderAlpha].Item1, _shaderInfo[fragShaderAlpha].Item2);
 				_program = new ShaderProgram(vert, frag, fragAlpha);
 
-				Vector3 volumeSize = new Vector3((float)_volume.Width, (float)_volume.Height, (float)_volume.Depth) / Math.Max(_volume.Width, Math.Max(_volume.Height, _volume.Depth));
+				Vector3 volumeSize = new Vector3(_volume.Width, _volume.Height, _volume.Depth) / Math.Max(_volume.Width, Math.Max(_volume.Height, _volume.Depth));
 				Box box = new Box(0, 0, 0, volumeSize.X, volumeSize.Y, volumeSize.Z);
 
 				_vertexState = new VertexState();
 				_vertexState.AddVertexBufferObject(box.Vertices, 4, 0);
 				_vertexState.AddIndexBufferObject(box.Indices);
 
-				CameraPosition = new Vector3(0, 0, 2); ;
+				CameraPosition = new Vector3(0, 0, 2);
 				VolumeRotation = Quaternion.Identity;
 				TransferFunctionEnabled = false;
 
@@ -373,7 +373,7 @@ namespace VideoDVR {
 		}
 
 		public void Resize(int width, int height) {
-			Matrix4 proj = Matrix4.CreatePerspectiveFieldOfView(MathHelper.DegreesToRadians(60.0f), (float)width / (float)height, 0.001f, 100.0f);
+			Matrix4 proj = Matrix4.CreatePerspectiveFieldOfView(MathHelper.DegreesToRadians(60.0f), (float)width / height, 0.001f, 100.0f);
 			_program.SetUniform("ProjectionMatrix", ref proj);
 		}
 

@@ -148,7 +148,7 @@ namespace VideoDVR
                     if (y == _offset + _gridHeight)
                         g.DrawString("0", smallFont, brush, new Point(_offset - 13, y));
                     else
-                        g.DrawString(String.Format("{0:f}",(float)(_offset+_gridHeight-y)/_yScale), smallFont, brush, new Point(_offset - 28, y - 5));
+                        g.DrawString(String.Format("{0:f}",(_offset+_gridHeight-y)/_yScale), smallFont, brush, new Point(_offset - 28, y - 5));
                 }
                 g.DrawLine(axisPen, new Point(_offset, _offset), new Point(_offset, _offset + _gridHeight));
                 g.DrawLine(axisPen, new Point(_offset + _gridWidth, _offset), new Point(_offset + _gridWidth, _offset + _gridHeight));

@@ -137,7 +137,7 @@ namespace VideoDVR
                     TextureParameterName.TextureWrapR, (int)TextureWrapMode.Clamp);
 
                 GL.TexImage2D(TextureTarget.Texture2D, 0, intFormat,
-                    tex.Depth, 1, 0, pixFormat, global::OpenTK.Graphics.OpenGL.PixelType.HalfFloat,
+                    tex.Depth, 1, 0, pixFormat, PixelType.HalfFloat,
                     IntPtr.Zero);
                 err = GL.GetError();
                 if (err != ErrorCode.NoError)
@@ -236,7 +236,7 @@ namespace VideoDVR
                 throw new ArgumentException("Only 2D textures are supported.");
 
             int numChannels = 0;
-            switch ((PixelInternalFormat)statistics.PixelInternalFormat)
+            switch (statistics.PixelInternalFormat)
             {
                 case PixelInternalFormat.R16f:
                     numChannels = 1;
