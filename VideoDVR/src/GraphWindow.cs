@@ -129,8 +129,7 @@ namespace VideoDVR
                 Pen gridPen = new Pen(Color.Gray, 1.0f);
                 gridPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
                 Pen axisPen = new Pen(Color.Black, 1.0f);
-                float fontSize = 9.0f;
-                Font font = new Font("Microsoft Sans Serif", fontSize, FontStyle.Regular);
+                Font font = new Font("Microsoft Sans Serif", 9.0f, FontStyle.Regular);
                 Font smallFont = new Font("Microsoft Sans Serif", 7.0f, FontStyle.Regular);
                 Font titleFont = new Font("Microsoft Sans Serif", 10.0f, FontStyle.Bold);
                 Brush brush = new SolidBrush(Color.Black);
@@ -203,7 +202,6 @@ namespace VideoDVR
                 // (111 - 70) / 2 = 20. The event carries 21, a one-based slice number, so 0 can
                 // mean a click outside the grid.
                 int x = (e.X - _offset) / _xStepSize;
-                int y = e.Y - _offset;
                 _selectedSlice = x;
                 // Refresh repaints the form and its panel at once, so the marker has moved before
                 // subscribers run.
